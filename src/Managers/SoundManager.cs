@@ -1,0 +1,38 @@
+using System;
+using HetiUtils;
+using HetiUtils.Management;
+using UnityEngine;
+using Utils = HFramework.Utils.Utils;
+
+namespace ShapeWalker.Managers
+{
+	using HApi = HFramework.API.HApi;
+
+	[CreateAssetMenu(fileName = "SoundManager", menuName = "Custom/Managers/SoundManager")]
+	public class SoundManager : ManagerBase<AudioClip>
+	{
+		/// <summary>
+		/// Returns null when no clip is set for the key; if the HApi call throws, the shared
+		/// SoundPlayer source is used instead.
+		/// </summary>
+		public static AudioSource Play(Enum sound)
+		{
+			AudioClip clip;
+			clip = Get(sound);
+			AudioSource source = null;
+			if (clip == null)
+				return null;
+			try
+			{
+				source = HApi.Gameplay.PlaySfx(clip);
+			} catch (Exception)
+			{
+				source = SoundPlayer.GetSource(clip);
+				source.Play();
+			}
+			// Randomises pitch by up to plus or minus 0.05 so repeated sounds vary a little.
+			source.pitch += (UnityEngine.Random.value - .5f) * .1f;
+			return source;
+		}
+	}
+}
