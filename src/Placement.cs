@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using SelvavexUtils.Extensions;
-using SelvavexUtils.Management;
+using HetiUtils.Management;
 using ShapeWalker.PlacementBehaviours;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Random = UnityEngine.Random;
 
 namespace ShapeWalker

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using SelvavexUtils;
-using SelvavexUtils.Management;
+using HetiUtils.Management;
 using HFramework.Strange;
 using HFramework.Windows;
 using HFramework.Windows.Context;
-using ShapeWalker.Shadow;
-using strange.extensions.context.api;
+using Main = ShapeWalker.Managers.ColorManager;
 using UnityEngine;
 
 namespace ShapeWalker {

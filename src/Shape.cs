@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using ShapeWalker.Editor;
 using UnityEngine;
-using UnityEngine.Rendering;
 using Random = UnityEngine.Random;
 
 namespace ShapeWalker {

@@ -2,9 +2,7 @@ namespace ShapeWalker
 {
     using Editor;
 
-    using SelvavexUtils;
-    using SelvavexUtils.Management;
-    using SelvavexUtils.Readables.Gizmosable;
+    using HetiUtils.Management;
 
     using System;
     using System.Collections.Generic;
@@ -16,7 +14,6 @@ namespace ShapeWalker
 
     using UnityEngine;
     using UnityEngine.UI;
-    using UnityEngine.SceneManagement;
 
     /// <summary>
     /// Management of shapes

@@ -1,8 +1,6 @@
 namespace ShapeWalker
 {
-    using SelvavexUtils;
-    using SelvavexUtils.Management;
-    using SelvavexUtils.Readables.Gizmosable;
+    using HetiUtils.Management;
     using ShapeWalker.Managers;
     using System;
     using System.Collections;

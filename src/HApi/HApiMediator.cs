@@ -1,10 +1,6 @@
 using System;
-using HetiUtils;
 using HetiUtils.Management;
 using UnityEngine;
-using UnityEngine.Events;
-using Utils = HFramework.Utils.Utils;
-using AnalyticsService = HFramework.API.AnalyticsService;
 using AnalyticsParamData = HFramework.API.AnalyticsParamData;
 using AnalyticsServiceType = HFramework.API.AnalyticsServiceType;
 using HFramework.GameplayUI.BottomMenu;
@@ -58,6 +54,8 @@ namespace ShapeWalker.HApi
 		private void Initialize(ShapeManager manager)
 		{
 			this.manager = manager;
+			BottomBar.OnNextClick += manager.LoadNextLevel;
+			BottomBar.OnRestart += manager.LoadNextLevel;
 			
 			AddDebugButtons();
 		}
@@ -110,6 +108,7 @@ namespace ShapeWalker.HApi
 
 			BottomBar.OnBonusShow += SendBonusEnabledEvent;
 			BottomBar.OnBonusHeartsAdDisplayed += a => SendBonusClickedEvent();
+			BottomBar.OnBonusEnd += Walker.AddBonusHealth;
 			BottomBar.OnBonusEnd += SendBonusVideoFinishedEvent;
 
 			Action<HeartCollectible> heartCollection = hc => SendLifeEvent(true);

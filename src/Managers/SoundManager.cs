@@ -1,8 +1,6 @@
 using System;
-using HetiUtils;
 using HetiUtils.Management;
 using UnityEngine;
-using Utils = HFramework.Utils.Utils;
 
 namespace ShapeWalker.Managers
 {

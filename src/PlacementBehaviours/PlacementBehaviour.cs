@@ -1,5 +1,5 @@
 using System;
-using SelvavexUtils.Management;
+using HetiUtils.Management;
 using UnityEngine;
 
 namespace ShapeWalker.PlacementBehaviours

@@ -1,4 +1,4 @@
-using SelvavexUtils.Helpers;
+using HetiUtils.Helpers;
 using UnityEngine;
 
 namespace ShapeWalker.PlacementBehaviours
