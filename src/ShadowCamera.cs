@@ -164,8 +164,7 @@ namespace ShapeWalker {
 			var alpha = colorStart.a;
 			var low = Random.value / 2f;
 			var high = Mathf.Lerp(low, 1f, Random.value);
-			// Operator precedence makes this low + (high / 2), not the average of the two.
-			var mean = low + high / 2f;
+			var mean = (low + high) / 2f;
 			var target = Flicker.GetFlicking(0f, high, low, mean);
 
 			var color = colorTarget;

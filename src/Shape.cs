@@ -125,9 +125,8 @@ namespace ShapeWalker {
 
 		private void CalculatePerimeter() {
 			Perimeter = 0f;
-			// Starting from point 0 and looping over all points never adds the edge from the last
-			// point back to the first.
-			Vector2 prev = shapePoints[0];
+			// Starting from the last point, so the edge from it back to the first is added too.
+			Vector2 prev = shapePoints[shapePoints.Length - 1];
 			foreach(var point in shapePoints) {
 				Perimeter += Vector2.Distance(prev, point);
 				prev = point;
