@@ -88,6 +88,7 @@ namespace HFramework.API
 				if (source == null)
 					source = new GameObject("HApi Sfx").AddComponent<AudioSource>();
 				source.clip = clip;
+				source.pitch = 1;
 				source.Play();
 				return source;
 			}

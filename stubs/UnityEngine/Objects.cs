@@ -360,6 +360,7 @@ namespace UnityEngine
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
 		internal bool done;
+		internal int frame;
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
