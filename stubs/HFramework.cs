@@ -359,6 +359,8 @@ namespace HFramework
 		{
 			Console.WriteLine("BottomBar: next");
 			BottomBar.Raise(BottomBar.Next);
+			// The bar closes when its next button is pressed.
+			BottomBar.Raise(BottomBar.Hide);
 		}
 
 		public static void Restart()

@@ -237,9 +237,12 @@ namespace ShapeWalker.Tests
 		public void RemoveAdsHidesWhileTheBottomBarShowsIfItWasVisible()
 		{
 			var scene = Game.Start();
-			Gameplay.LoseGame();
+			scene.Jump();
+			scene.Land(Shape.Current.FinishPoint);
+			Host.Seconds(2);
 			Assert.False(scene.RemoveAds.activeSelf);
-			Gameplay.StartGame();
+			Publisher.Next();
+			Host.Seconds(2);
 			Assert.True(scene.RemoveAds.activeSelf);
 			scene.RemoveAds.SetActive(false);
 			Gameplay.LoseGame();

@@ -240,8 +240,6 @@ namespace UnityEngine
 				Host.Refresh(gameObject);
 			}
 		}
-
-		public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
 	}
 
 	public class MonoBehaviour : Behaviour

@@ -132,7 +132,6 @@ namespace UnityEngine
 			set => System.Array.Resize(ref positions, value);
 		}
 
-		public Vector3 GetPosition(int index) => positions[index];
 		public void SetPositions(Vector3[] values) => System.Array.Copy(values, positions, positionCount);
 	}
 
