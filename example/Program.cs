@@ -92,6 +92,10 @@ namespace ShapeWalker.Example
 					Console.WriteLine("shadow overlay " + (scene.ShadowDisplay.activeSelf ? "shown" : "hidden"));
 					Publisher.CloseWindow();
 					return null;
+				case "quitbutton":
+					Publisher.HideQuitButton();
+					Console.WriteLine("quit button " + (scene.QuitButton.activeSelf ? "shown" : "hidden"));
+					return null;
 				case "dev":
 					return Publisher.RunDevAction(argument) ? null : "no dev action " + argument;
 				case "wait":

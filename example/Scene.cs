@@ -34,7 +34,7 @@ namespace ShapeWalker.Example
 		public HealthBar HealthBar;
 		public Slider Progress;
 		public Text Title;
-		public GameObject Touch, Inside, ShadowDisplay, Glow, RemoveAds, Tutorial, FixerLeft;
+		public GameObject Touch, Inside, ShadowDisplay, Glow, RemoveAds, QuitButton, Tutorial, FixerLeft;
 		public CanvasGroup Flicker;
 		public ColorManager Colors;
 		public AudioSource SoundPlayerSource;
@@ -121,7 +121,7 @@ namespace ShapeWalker.Example
 			var gameplayUI = Child(canvas, "Gameplay UI", typeof(GameplayUIContextView));
 			var bottomBar = Child(gameplayUI, "Bottom Bar", typeof(BottomBar)).GetComponent<BottomBar>();
 			scene.RemoveAds = Child(gameplayUI, "Remove Ads", typeof(RemoveAdsBottomButton));
-			Child(gameplayUI, "Quit", typeof(QuitButton));
+			scene.QuitButton = Child(gameplayUI, "Quit", typeof(QuitButton));
 			Add<HApiMediator>(new GameObject("HApi Mediator"), "bottomBar", bottomBar);
 			var soundPlayer = new GameObject("Sound Player", typeof(AudioSource));
 			scene.SoundPlayerSource = soundPlayer.GetComponent<AudioSource>();

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using HFramework.API;
 using HFramework.GameplayUI.BottomMenu;
+using HFramework.GameplayUI.Content;
 using HFramework.Strange;
 using HFramework.Windows;
 using UnityEngine;
@@ -232,6 +233,12 @@ namespace HFramework.GameplayUI.Content
 	public class QuitButton : MonoBehaviour
 	{
 		public event Action OnHide;
+
+		internal void Hide()
+		{
+			gameObject.SetActive(false);
+			OnHide?.Invoke();
+		}
 	}
 }
 
@@ -380,6 +387,12 @@ namespace HFramework
 		{
 			Console.WriteLine("HApi: continue");
 			HApi.Gameplay.Continue();
+		}
+
+		public static void HideQuitButton()
+		{
+			Console.WriteLine("QuitButton: hide");
+			UnityEngine.Object.FindObjectOfType<QuitButton>()?.Hide();
 		}
 
 		public static void OpenWindow(string name)

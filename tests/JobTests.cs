@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using DefaultNamespace;
@@ -46,6 +47,23 @@ namespace ShapeWalker.Tests
 			Assert.Contains("Gameplay.StartGame()", Game.Log);
 			Assert.True(scene.Flying);
 			Assert.True(Vector2.Distance(start, scene.Tip.Position) > .5f);
+		}
+
+		[Fact]
+		public void QuitButtonHiddenOnceComesBackAndTheNextTapIsTheLast()
+		{
+			var scene = Game.Start();
+			scene.Jump();
+			scene.Land(scene.Platforms[1]);
+			Host.Seconds(2);
+			Publisher.HideQuitButton();
+			Assert.True(scene.QuitButton.activeSelf);
+			scene.Jump();
+			Assert.True(scene.Flying);
+			scene.Land(scene.Platforms[2]);
+			Host.Seconds(2);
+			scene.Jump();
+			Assert.False(scene.Flying);
 		}
 
 		[Fact]
@@ -155,10 +173,14 @@ namespace ShapeWalker.Tests
 			var position = moving.transform.position;
 			var length = scaling.RealLength;
 			var anchor = flicking.transform.GetChild(0).gameObject;
-			var toggles = 0;
-			for (bool shown = anchor.activeSelf; toggles == 0 && Time.time < 4; Host.Frame())
-				toggles += anchor.activeSelf != shown ? 1 : 0;
-			Assert.Equal(1, toggles);
+			// Level 1's flicking platform: Duration 1 shown, Speed 2 hidden.
+			var changes = new List<(float time, bool shown)>();
+			for (var shown = anchor.activeSelf; Time.time < 6.5f; Host.Frame())
+				if (anchor.activeSelf != shown)
+					changes.Add((Time.time, shown = anchor.activeSelf));
+			Assert.True(changes.Count >= 3);
+			for (var i = 1; i < changes.Count; i++)
+				Assert.Equal(changes[i].shown ? 2f : 1f, changes[i].time - changes[i - 1].time, 1);
 			Assert.True(position != moving.transform.position);
 			Assert.NotEqual(length, scaling.RealLength);
 			Assert.Equal(1f, moving.GetComponent<Moving>().Speed);

@@ -22,7 +22,7 @@ namespace ShapeWalker.PlacementBehaviours
             if (elapsed >= 0) return;
 
             var sp_his = target.transform.GetChild(0).gameObject;
-            elapsed = sp_his.activeSelf ? duration : Speed;
+            elapsed = sp_his.activeSelf ? Speed : duration;
             sp_his.SetActive(!sp_his.activeSelf);
         }
     }
