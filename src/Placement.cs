@@ -424,7 +424,8 @@ namespace ShapeWalker
 
         private void OnBecameVisible()
         {
-            ambientParticles.Play();
+            if (!Visited)
+                ambientParticles.Play();
         }
 
         private void OnBecameInvisible()

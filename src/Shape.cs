@@ -139,6 +139,7 @@ namespace ShapeWalker {
 			var mesh = new Mesh() { vertices = shapePoints.Select(v => (Vector3)v).ToArray(), triangles = tri };
 			mesh.RecalculateNormals();
 			mesh.RecalculateBounds();
+			Destroy(meshFilter.mesh);
 			meshFilter.mesh = mesh;
 		}
 

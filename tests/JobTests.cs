@@ -229,6 +229,8 @@ namespace ShapeWalker.Tests
 			Assert.Same(scene.SoundPlayerSource, source);
 			Assert.Equal("FINISH", source.clip.name);
 			Assert.True(source.isPlaying);
+			for (int i = 0; i < 100; i++)
+				Assert.InRange(SoundManager.Play(Sound.FINISH).pitch, .95f, 1.05f);
 			Assert.Null(SoundManager.Play(Sound.NO_SUCH_SOUND));
 		}
 
@@ -281,6 +283,10 @@ namespace ShapeWalker.Tests
 			Assert.Equal(shown, scene.Tutorial != null);
 			if (shown)
 				Assert.True(scene.Tutorial.GetComponent<Animation>()["Tap"].normalizedTime > 0);
+			scene.Jump();
+			scene.Land(scene.Platforms[1]);
+			Host.Seconds(2);
+			Assert.True(scene.Platforms[1].Visited);
 		}
 
 		[Fact]

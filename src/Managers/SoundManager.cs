@@ -28,8 +28,8 @@ namespace ShapeWalker.Managers
 				source = SoundPlayer.GetSource(clip);
 				source.Play();
 			}
-			// Randomises pitch by up to plus or minus 0.05 so repeated sounds vary a little.
-			source.pitch += (UnityEngine.Random.value - .5f) * .1f;
+			// Sets pitch to 1 plus or minus up to 0.05, so repeated sounds vary a little.
+			source.pitch = 1f + (UnityEngine.Random.value - .5f) * .1f;
 			return source;
 		}
 	}

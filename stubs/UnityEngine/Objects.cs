@@ -213,9 +213,23 @@ namespace UnityEngine
 		}
 	}
 
+	public class MissingReferenceException : Exception
+	{
+		public MissingReferenceException(string message) : base(message) { }
+	}
+
 	public class Component : Object
 	{
-		public GameObject gameObject { get; internal set; }
+		private GameObject owner;
+
+		/// <summary>
+		/// As in Unity, a destroyed component's game object can no longer be reached.
+		/// </summary>
+		public GameObject gameObject
+		{
+			get => destroyed ? throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.") : owner;
+			internal set => owner = value;
+		}
 		public Transform transform => gameObject.transform;
 		public string tag => gameObject.tag;
 

@@ -41,7 +41,10 @@ namespace H.Games.Template.Tutorial
 			// A stored index other than 0 means the player has moved past the first level, so the
 			// tutorial is removed.
 			if (PlayerPrefs.GetInt(ShapeManager.TAG_LEVEL_INDEX, 0) != 0)
+			{
 				Destroy(gameObject);
+				return;
+			}
 
 			Action<Vector2> hide = null;
 			// The handler removes itself, so the tutorial hides only on the first successful
