@@ -67,10 +67,10 @@ namespace ShapeWalker
 		{
 			for (int i = 0; i < hearts.Length; i++)
 			{
-				var target = hearts[i];
-				target.color = Color.clear;
-				(target.transform as RectTransform).anchoredPosition3D = originPositions[i];
-				target.transform.localScale = Vector3.one;
+				var heart = hearts[i];
+				heart.color = Color.clear;
+				(heart.transform as RectTransform).anchoredPosition3D = originPositions[i];
+				heart.transform.localScale = Vector3.one;
 			}
 		}
 	}

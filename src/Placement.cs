@@ -249,18 +249,18 @@ namespace ShapeWalker
         {
             var v = secondSegment - segment;
                 
-            var mod = v.magnitude - DIAMETER;
+            var usableLength = v.magnitude - DIAMETER;
 
             // BOUNCE_TIME is added here as a fixed distance along the segment.
-            var position = segment + v.normalized * (data.Start * mod + BOUNCE_TIME);
+            var position = segment + v.normalized * (data.Start * usableLength + BOUNCE_TIME);
             transform.position = position;
             var rot = Quaternion.FromToRotation(Vector3.right, v);
             transform.rotation = Quaternion.identity * rot;
 
-            var l = (data.End - data.Start) * mod  ;
-            SetDimensions(l);
+            var length = (data.End - data.Start) * usableLength  ;
+            SetDimensions(length);
             // Five particles per unit, rounded up, so a 1.0 long body allows 5 particles.
-            ambientParticles.maxParticles = Mathf.CeilToInt(l * PARTICLES_PER_UNIT);
+            ambientParticles.maxParticles = Mathf.CeilToInt(length * PARTICLES_PER_UNIT);
         }
 
         /// <summary>

@@ -46,8 +46,8 @@ namespace ShapeWalker {
 			// The render target is sized at BLUR_RESOLUTION pixels per world unit, e.g. bounds 4 x
 			// 3 give a 20 x 15 texture; the low resolution keeps the blur cheap and soft.
 			var width = Mathf.CeilToInt(bounds.size.x * BLUR_RESOLUTION);
-			var heigth = Mathf.CeilToInt(bounds.size.y * BLUR_RESOLUTION);
-			RenderTexture rt = RenderTexture.GetTemporary(width, heigth);
+			var height = Mathf.CeilToInt(bounds.size.y * BLUR_RESOLUTION);
+			RenderTexture rt = RenderTexture.GetTemporary(width, height);
 			rt.filterMode = FilterMode.Point;
 			cam.transform.position = new Vector3(bounds.center.x, bounds.center.y, -CAMERA_DEPTH);
 			// Orthographic size is half the visible height, so extents.y times BOUND_MARGIN frames

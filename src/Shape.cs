@@ -95,19 +95,19 @@ namespace ShapeWalker {
 			// Each segment i owns shapePoints[2i] and [2i+1], the two tangent points of its
 			// rounded corner; walking forward adds each corner chord and the straight edge to the
 			// next corner until the second placement's segment is reached.
-			int iterator = NextSegment(first.Data.Segment);
-			int moreIterator = NextSegment(iterator);
+			int segment = NextSegment(first.Data.Segment);
+			int nextSegment = NextSegment(segment);
 
-			float distance = Vector2.Distance(first.Middle, shapePoints[iterator * 2]);
-			while(iterator != second.Data.Segment) {
-				distance += GetChampferDistance(iterator);
-				distance += GetSegmentDistance(iterator, moreIterator);
-				iterator = moreIterator;
-				moreIterator = NextSegment(moreIterator);
+			float distance = Vector2.Distance(first.Middle, shapePoints[segment * 2]);
+			while(segment != second.Data.Segment) {
+				distance += GetChampferDistance(segment);
+				distance += GetSegmentDistance(segment, nextSegment);
+				segment = nextSegment;
+				nextSegment = NextSegment(nextSegment);
 			}
 
-			distance += GetChampferDistance(iterator);
-			distance += Vector2.Distance(second.Middle, shapePoints[iterator * 2 + 1]);
+			distance += GetChampferDistance(segment);
+			distance += Vector2.Distance(second.Middle, shapePoints[segment * 2 + 1]);
 			return distance;
 		}
 
@@ -167,26 +167,26 @@ namespace ShapeWalker {
 		}
 
 		private void RecreateVertex(Vector2 before, Vector2 point, Vector2 after, float radius, Vertex vertex, int index) {
-			Vector2 third = after - point;
-			Vector2 fourth = before - point;
+			Vector2 toAfter = after - point;
+			Vector2 toBefore = before - point;
 
 			// Half the interior angle, still in degrees; it is used as the rotation for the circle
 			// centre and, converted, for sin and tan.
-			float rad180 = Vector2.Angle(fourth, third) / 2f;
-			float rad90 = rad180 * Mathf.Deg2Rad;
+			float halfAngle = Vector2.Angle(toBefore, toAfter) / 2f;
+			float halfAngleRad = halfAngle * Mathf.Deg2Rad;
 
 			// For a circle of this radius touching both edges, its centre is radius/sin(half) from
 			// the corner and the tangent points are radius/tan(half) along each edge; for 90
 			// degrees with radius 1 that gives about 1.414 and 1.
-			float d = radius / Mathf.Sin(rad90);
-			float l = radius / Mathf.Tan(rad90);
+			float centreDistance = radius / Mathf.Sin(halfAngleRad);
+			float tangentDistance = radius / Mathf.Tan(halfAngleRad);
 
-			shapePoints[2 * index + 1] = point + third.normalized * l;
-			shapePoints[2 * index] = point + fourth.normalized * l;
+			shapePoints[2 * index + 1] = point + toAfter.normalized * tangentDistance;
+			shapePoints[2 * index] = point + toBefore.normalized * tangentDistance;
 
 			bool isConvex = IsConvexEdge(before, point, after);
 			Vector2 circlePoint = point + (Vector2)(Quaternion.Euler(0f,
-				0f, rad180 * (isConvex ? -1 : 1)) * third.normalized * d);
+				0f, halfAngle * (isConvex ? -1 : 1)) * toAfter.normalized * centreDistance);
 
 			vertex.Setup(radius, isConvex, circlePoint);
 		}

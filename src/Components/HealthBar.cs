@@ -171,10 +171,10 @@ namespace ShapeWalker.Components
 		/// Each life icon has an empty look at child 0 and a filled look at child 1; exactly one is
 		/// active.
 		/// </summary>
-		private void SetHealth(bool state, int child)
+		private void SetHealth(bool filled, int child)
 		{
-			children[child].GetChild(0).gameObject.SetActive(!state);
-			children[child].GetChild(1).gameObject.SetActive(state);
+			children[child].GetChild(0).gameObject.SetActive(!filled);
+			children[child].GetChild(1).gameObject.SetActive(filled);
 		}
 	}
 }

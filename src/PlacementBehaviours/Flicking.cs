@@ -21,9 +21,9 @@ namespace ShapeWalker.PlacementBehaviours
             elapsed -= Time.deltaTime;
             if (elapsed >= 0) return;
 
-            var sp_his = target.transform.GetChild(0).gameObject;
-            elapsed = sp_his.activeSelf ? Speed : duration;
-            sp_his.SetActive(!sp_his.activeSelf);
+            var child = target.transform.GetChild(0).gameObject;
+            elapsed = child.activeSelf ? Speed : duration;
+            child.SetActive(!child.activeSelf);
         }
     }
 }
