@@ -254,8 +254,7 @@ namespace ShapeWalker
             // BOUNCE_TIME is added here as a fixed distance along the segment.
             var position = segment + v.normalized * (data.Start * usableLength + BOUNCE_TIME);
             transform.position = position;
-            var rot = Quaternion.FromToRotation(Vector3.right, v);
-            transform.rotation = Quaternion.identity * rot;
+            transform.rotation = Quaternion.FromToRotation(Vector3.right, v);
 
             var length = (data.End - data.Start) * usableLength  ;
             SetDimensions(length);
@@ -397,7 +396,7 @@ namespace ShapeWalker
 
         private void RelativeBounce(Transform origin, Vector3 pivot, Vector3 scale, float time)
         {
-            var originPosition = origin.transform.position;
+            var originPosition = origin.position;
             var originVertex = originPosition - pivot;
             var pivotX = LengthOnVector(origin.right, originVertex) * scale.x;
             var pivotY = LengthOnVector(origin.up, originVertex) * scale.y;

@@ -171,7 +171,7 @@ public class ReturnComputer : MonoBehaviour
 
 			inflationPoints.Add(inflPoint);
 
-			var deflectedPoint = (((Vector2)basePoints[i]) - (Vector2)inflPoint).normalized;
+			var deflectedPoint = ((Vector2)basePoints[i] - inflPoint).normalized;
 			// Pushes each inner point out from its inflation centre by a fixed distance tied to
 			// Walker.ArcRadius.
 			var offsetPoint = (Vector2)basePoints[i] + (deflectedPoint * PATH_OFFSET * Walker.ArcRadius/2.3f);

@@ -162,7 +162,7 @@ namespace ShapeWalker {
 					circleContainer.GetChild(i).GetComponent<Vertex>(), i);
 			}
 
-			polygonCollider.SetPath(0, shapePoints.ToArray());
+			polygonCollider.SetPath(0, shapePoints);
 			Bounds = inside.bounds;
 		}
 

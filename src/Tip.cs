@@ -109,7 +109,7 @@ namespace ShapeWalker
         {
             bool safeSpot = other.gameObject.CompareTag("SafeSpot");
             // Safe spots take priority; an object tagged both is treated only as safe.
-            bool spikes = safeSpot ? false : other.gameObject.CompareTag("Spikes");
+            bool spikes = !safeSpot && other.gameObject.CompareTag("Spikes");
 
             if (finalCollider == null)
             {

@@ -15,8 +15,7 @@ namespace ShapeWalker.Managers
 		/// </summary>
 		public static AudioSource Play(Enum sound)
 		{
-			AudioClip clip;
-			clip = Get(sound);
+			AudioClip clip = Get(sound);
 			AudioSource source = null;
 			if (clip == null)
 				return null;
