@@ -12,8 +12,8 @@ namespace ShapeWalker
 
 		public void Init(float height)
 		{
-			// The handle sits 2.3 times the given height above the pivot.
-			handle.localPosition = Vector3.up * height * 2.3f;
+			// The handle sits the given fraction of the jump arc's reach above the pivot.
+			handle.localPosition = Vector3.up * height * Walker.ArcRadius;
 		}
 
 		/// <summary>

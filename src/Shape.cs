@@ -240,8 +240,8 @@ namespace ShapeWalker {
 			var points = new Vector2[] {
 				placement.Middle + (Vector2)placement.transform.right * placement.RealLength / -2f,
 				placement.Middle + (Vector2)placement.transform.right * placement.RealLength / 2f,
-				placement.Middle + (Vector2)placement.transform.right * placement.RealLength / 2f + (Vector2)placement.transform.up * 2.3f,
-				placement.Middle + (Vector2)placement.transform.right * placement.RealLength / -2f + (Vector2)placement.transform.up * 2.3f,
+				placement.Middle + (Vector2)placement.transform.right * placement.RealLength / 2f + (Vector2)placement.transform.up * Walker.ArcRadius,
+				placement.Middle + (Vector2)placement.transform.right * placement.RealLength / -2f + (Vector2)placement.transform.up * Walker.ArcRadius,
 			};
 			var triangulator = new UnifyCommunity.Triangulator(points);
 			var indices = triangulator.Triangulate();
@@ -256,7 +256,7 @@ namespace ShapeWalker {
 		private void DrawDebugShapes() {
 
 			foreach(var placement in placements) {
-				Gizmos.DrawWireSphere(placement.transform.position + placement.transform.right * placement.transform.localScale.x + placement.transform.up * .2f, 2.3f);
+				Gizmos.DrawWireSphere(placement.transform.position + placement.transform.right * placement.transform.localScale.x + placement.transform.up * .2f, Walker.ArcRadius);
 			}
 		}
 	}
