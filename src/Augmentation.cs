@@ -16,7 +16,8 @@ namespace ShapeWalker
 		public Placement.Augment Kind => kind;
 
 		/// <summary>
-		/// A heart takes the parameter as its height above the platform.
+		/// A heart takes the parameter as its height above the platform, a fraction of the jump arc's
+		/// reach.
 		/// </summary>
 		public void Initialize(float parameter)
 		{
